@@ -775,6 +775,40 @@ namespace PSTInsight
         /// <param name="filePath">The file path where the CSV file will be saved.</param>
         private void ExportEmailsToCsv(List<EmailItem> emailsToExport, string filePath, Action<int> progressCallback)
         {
+            // Quotes a field that holds a comma, a double quote or a line break, doubling the quotes inside (RFC 4180)
+            string EscapeCsvField(string field)
+            {
+                if (field == null || field.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0)
+                {
+                    return field;
+                }
+                return $"\"{field.Replace("\"", "\"\"")}\"";
+            }
+
+            int totalEmails = emailsToExport.Count;
+            int exportedCount = 0;
+
+            using (var writer = new StreamWriter(filePath))
+            {
+                writer.WriteLine("Subject,SenderName,SenderEmail,Date,Attachments");
+
+                foreach (var emailItem in emailsToExport)
+                {
+                    string[] fields =
+                    {
+                        emailItem.Subject,
+                        emailItem.SenderName,
+                        emailItem.SenderEmail,
+                        emailItem.DateValue.ToString("yyyy-MM-dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture),
+                        string.Join("; ", emailItem.Attachments.Select(attachment => attachment.FileName))
+                    };
+                    writer.WriteLine(string.Join(",", fields.Select(EscapeCsvField)));
+
+                    exportedCount++;
+                    int progress = (int)((double)exportedCount / totalEmails * 100);
+                    progressCallback(progress);
+                }
+            }
         }
 
         /// <summary>

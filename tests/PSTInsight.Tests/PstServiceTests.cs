@@ -209,6 +209,27 @@ namespace PSTInsight.Tests
         }
 
         [Fact]
+        public async Task ExportEmailsToCsv_writes_a_row_per_mail_with_quoted_fields()
+        {
+            List<EmailItem> emails = await LoadFolderAsync("Inbox");
+            string csvPath = Path.Combine(_directory, "emails.csv");
+            string emptyCsvPath = Path.Combine(_directory, "empty.csv");
+            var progress = new List<int>();
+
+            await _service.ExportEmailsToCsvAsync(emails, csvPath, progress.Add);
+            await _service.ExportEmailsToCsvAsync(new List<EmailItem>(), emptyCsvPath, progress.Add);
+
+            Assert.Equal(new[]
+            {
+                "Subject,SenderName,SenderEmail,Date,Attachments",
+                "\"Report, \"\"Q1\"\"\",Alice Smith,alice@example.com,2024-03-01 09:30:00,logo.png; notes.txt",
+                "No body,Carol,carol@example.com,2024-03-02 10:00:00,"
+            }, File.ReadAllLines(csvPath));
+            Assert.Equal(new[] { 50, 100 }, progress);
+            Assert.Equal(new[] { "Subject,SenderName,SenderEmail,Date,Attachments" }, File.ReadAllLines(emptyCsvPath));
+        }
+
+        [Fact]
         public async Task Dispose_removes_the_temp_folder()
         {
             List<EmailItem> emails = await LoadFolderAsync("Inbox");
