@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using PSTInsight;
 using Xunit;
 
 // The stand-in's Outlook session and PstService's TempPath are shared by every PstService.
@@ -206,6 +205,10 @@ namespace PSTInsight.Tests
             Assert.Equal(new[] { "010324_093000_Report___Q1.msg", "020324_100000_No_body.msg" }, paths.Select(Path.GetFileName));
             AssertIsMsgFile(paths[0]);
             Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(paths[0]), "Attachments", "010324_093000_logo_png")));
+            foreach (string path in paths)
+            {
+                Directory.Delete(Path.GetDirectoryName(path), true);
+            }
         }
 
         [Fact]
