@@ -447,13 +447,15 @@ namespace PSTInsight
             {
                 int totalEmails = emailsToExport.Count;
                 int exportedCount = 0;
+                int processedCount = 0;
 
                 foreach (var emailItem in emailsToExport)
                 {
+                    MailItem email = null;
                     try
                     {
                         // Retrieve the MailItem object from Outlook using the EntryID and StoreID
-                        var email = _outlookNamespace.GetItemFromID(emailItem.EntryID, emailItem.StoreID) as MailItem;
+                        email = _outlookNamespace.GetItemFromID(emailItem.EntryID, emailItem.StoreID) as MailItem;
 
                         if (email != null)
                         {
@@ -500,9 +502,13 @@ namespace PSTInsight
                     catch (Exception)
                     {
                     }
+                    finally
+                    {
+                        if (email != null) Marshal.ReleaseComObject(email);
 
-                    int progress = (int)((double)exportedCount / totalEmails * 100);
-                    progressCallback(progress);
+                        int progress = (int)((double)++processedCount / totalEmails * 100);
+                        progressCallback(progress);
+                    }
                 }
 
                 return exportedCount;

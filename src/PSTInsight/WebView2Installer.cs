@@ -56,8 +56,9 @@ namespace PSTInsight
             {
                 // Download the installer
                 using (var client = new HttpClient())
+                using (var response = await client.GetAsync(WebView2BootstrapperUrl))
                 {
-                    var response = await client.GetAsync(WebView2BootstrapperUrl);
+                    response.EnsureSuccessStatusCode();
                     using (var fileStream = new FileStream(installerPath, FileMode.Create, FileAccess.Write, FileShare.None))
                     {
                         await response.Content.CopyToAsync(fileStream);
@@ -65,16 +66,18 @@ namespace PSTInsight
                 }
 
                 // Start the installer silently
-                var process = Process.Start(installerPath, "/silent /install");
-                await Task.Run(() => process.WaitForExit());
+                using (var process = Process.Start(installerPath, "/silent /install"))
+                {
+                    await Task.Run(() => process.WaitForExit());
 
-                if (process.ExitCode == 0)
-                {
-                    return true;
-                }
-                else
-                {
-                    throw new Exception($"WebView2 installer exited with code {process.ExitCode}");
+                    if (process.ExitCode == 0)
+                    {
+                        return true;
+                    }
+                    else
+                    {
+                        throw new Exception($"WebView2 installer exited with code {process.ExitCode}");
+                    }
                 }
             }
             catch (Exception ex)
